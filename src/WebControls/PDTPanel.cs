@@ -176,6 +176,12 @@ namespace CytaNex.WebControls
 			_items.Add(obj);
 		}
 
+		protected override void OnInit(EventArgs e)
+		{
+			base.OnInit(e);
+			EnsureChildControls();
+		}
+
 		protected override void CreateChildControls()
 		{
 			IEnumerator items = _items.GetEnumerator();
