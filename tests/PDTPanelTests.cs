@@ -15,6 +15,11 @@ namespace CytaNex.WebControls.Tests
 			return response[2];
 		}
 
+		private static string[] Panels(string name, string markup)
+		{
+			return Regex.Split(Render(name, markup), "<table ").Skip(1).ToArray();
+		}
+
 		private static string Field(string html, string name)
 		{
 			return Regex.Match(html, "name=\"" + name + "\" id=\"" + name + "\" value=\"([^\"]*)\"").Groups[1].Value;
@@ -23,11 +28,11 @@ namespace CytaNex.WebControls.Tests
 		[Fact]
 		public void PanelFramesItsContentWithTitleAndComputedWidth()
 		{
-			string[] panels = Regex.Split(Render("rounded",
+			string[] panels = Panels("rounded",
 				"<cx:PDTPanel runat='server' GroupingTitle='My Group' GroupingIconUrl='g.gif' Width='auto' BackgroundUrl='bg.gif'>" +
 				"<div style='width:200px'>inside</div><asp:TextBox ID='t' runat='server' Width='300px' /></cx:PDTPanel>" +
 				"<cx:PDTPanel runat='server' Width='250px'><div style='width:900px'>bare</div></cx:PDTPanel>" +
-				"<cx:PDTPanel runat='server' Width='wide'>plain</cx:PDTPanel>"), "<table ").Skip(1).ToArray();
+				"<cx:PDTPanel runat='server' Width='wide'>plain</cx:PDTPanel>");
 
 			Assert.Equal(3, panels.Length);
 			Assert.Contains("WIDTH:310px;", panels[0]);
@@ -46,10 +51,9 @@ namespace CytaNex.WebControls.Tests
 		[Fact]
 		public void IconSwitchesTheContentRegionBetweenExpandedAndCollapsed()
 		{
-			string[] panels = Regex.Split(Render("expand",
+			string[] panels = Panels("expand",
 				"<cx:PDTPanel runat='server' AllowExpandCollapse='true' InitialState='Collapse'>one</cx:PDTPanel>" +
-				"<cx:PDTPanel runat='server' AllowExpandCollapse='true' InitialState='Expand' ExpandIconUrl='plus.gif' CollapseIconUrl='minus.gif'>two</cx:PDTPanel>"),
-				"<table ").Skip(1).ToArray();
+				"<cx:PDTPanel runat='server' AllowExpandCollapse='true' InitialState='Expand' ExpandIconUrl='plus.gif' CollapseIconUrl='minus.gif'>two</cx:PDTPanel>");
 
 			Match collapsed = Regex.Match(panels[0], "<img id='(imgExpandCollapse_[^']+)'  alt='Click to expand' src='([^']+)' border=0 onclick=\"([^\"]+)\" />");
 			string region = Regex.Match(panels[0], "<div id='([^']+)' style='display:none'>one</div>").Groups[1].Value;
