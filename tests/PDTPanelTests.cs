@@ -32,9 +32,11 @@ namespace CytaNex.WebControls.Tests
 				"<cx:PDTPanel runat='server' GroupingTitle='My Group' GroupingIconUrl='g.gif' Width='auto' BackgroundUrl='bg.gif'>" +
 				"<div style='width:200px'>inside</div><asp:TextBox ID='t' runat='server' Width='300px' /></cx:PDTPanel>" +
 				"<cx:PDTPanel runat='server' Width='250px'><div style='width:900px'>bare</div></cx:PDTPanel>" +
-				"<cx:PDTPanel runat='server' Width='wide'>plain</cx:PDTPanel>");
+				"<cx:PDTPanel runat='server' Width='wide'>plain</cx:PDTPanel>" +
+				"<cx:PDTPanel runat='server' Width='auto'>no width</cx:PDTPanel>" +
+				"<cx:PDTPanel runat='server' Width='auto'><div style='width:100%'>x</div><asp:TextBox runat='server' style='width:50%' /></cx:PDTPanel>");
 
-			Assert.Equal(3, panels.Length);
+			Assert.Equal(5, panels.Length);
 			Assert.Contains("WIDTH:310px;", panels[0]);
 			Assert.Contains("nowrap>My&nbsp;Group&nbsp;<img src='g.gif' /></td>", panels[0]);
 			Assert.Matches("<td colspan='2'>\\s*<div style='width:310px;height:1px;'></div><div id='contentRegion_[^']+' " +
@@ -46,6 +48,8 @@ namespace CytaNex.WebControls.Tests
 			Assert.DoesNotContain("colspan='2'", panels[1]);
 
 			Assert.Contains("WIDTH:100%;", panels[2]);
+			Assert.Contains("WIDTH:100%;", panels[3]);
+			Assert.Contains("WIDTH:100%;", panels[4]);
 		}
 
 		[Fact]

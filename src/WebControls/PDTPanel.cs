@@ -363,7 +363,7 @@ namespace CytaNex.WebControls
 					WebControl control = (WebControl)item;
 					if (control.Style["width"] != null)
 					{
-						int cWidth = Int32.Parse(control.Style["width"].Replace("px", ""));
+						int cWidth = Int32.TryParse(control.Style["width"].Replace("px", ""), out int styleWidth) ? styleWidth : -1;
 						if (cWidth > _maxWidth) _maxWidth = cWidth;
 					}
 					else
@@ -391,7 +391,7 @@ namespace CytaNex.WebControls
 
 			if (Width == "auto")
 			{
-				if (_maxWidth > -1)
+				if (_maxWidth > -1 + 10)
 					result = _maxWidth + "px";
 				else
 					result = "100%";
@@ -447,8 +447,7 @@ namespace CytaNex.WebControls
 						}
 					}
 					temp = temp.Replace("px", "");
-					int.TryParse(temp, out int result);
-					if (result > -1) at.Add(result);
+					if (int.TryParse(temp, out int result) && result > -1) at.Add(result);
 					if (pos2 > -1)
 						s = st.Substring(pos2 + 1, st.Length - pos2 - 1);
 					else
