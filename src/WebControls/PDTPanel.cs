@@ -363,8 +363,7 @@ namespace CytaNex.WebControls
 					WebControl control = (WebControl)item;
 					if (control.Style["width"] != null)
 					{
-						int cWidth = Int32.TryParse(control.Style["width"].Replace("px", ""), out int styleWidth) ? styleWidth : -1;
-						if (cWidth > _maxWidth) _maxWidth = cWidth;
+						if (Int32.TryParse(control.Style["width"].Replace("px", ""), out int cWidth) && cWidth > _maxWidth) _maxWidth = cWidth;
 					}
 					else
 					{
