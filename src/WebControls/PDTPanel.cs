@@ -397,11 +397,11 @@ namespace CytaNex.WebControls
 			}
 			else
 			{
-				int.TryParse(Width, out int posWidthPos);
+				int.TryParse(Width, out int panelWidth);
 
-				if (posWidthPos > 0)
+				if (panelWidth > 0)
 				{
-					result = posWidthPos + "px";
+					result = panelWidth + "px";
 				}
 				else
 					result = "100%";
