@@ -378,10 +378,10 @@ namespace CytaNex.WebControls
 				if (item is LiteralControl)
 				{
 					LiteralControl control = (LiteralControl)item;
-					ArrayList at = ExtractWidthTags(control.Text);
-					foreach (int i in at)
+					ArrayList widths = ExtractWidthTags(control.Text);
+					foreach (int width in widths)
 					{
-						if (i > _maxWidth) _maxWidth = i;
+						if (width > _maxWidth) _maxWidth = width;
 					}
 				}
 			}
@@ -412,7 +412,7 @@ namespace CytaNex.WebControls
 		private ArrayList ExtractWidthTags(string s)
 		{
 			s = s.Replace(" ", "");
-			ArrayList at = new ArrayList();
+			ArrayList widths = new ArrayList();
 			while (s.Length > 0)
 			{
 				int pos1 = s.IndexOf("width:");
@@ -446,7 +446,7 @@ namespace CytaNex.WebControls
 						}
 					}
 					temp = temp.Replace("px", "");
-					if (int.TryParse(temp, out int result) && result > -1) at.Add(result);
+					if (int.TryParse(temp, out int result) && result > -1) widths.Add(result);
 					if (pos2 > -1)
 						s = st.Substring(pos2 + 1, st.Length - pos2 - 1);
 					else
@@ -455,7 +455,7 @@ namespace CytaNex.WebControls
 				else
 					s = "";
 			}
-			return at;
+			return widths;
 		}
 
 		private string ExpandCollapseScript()
